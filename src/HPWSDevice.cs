@@ -904,7 +904,7 @@ namespace Com.HP.App.Device
         {
         }
 
-        private String GetMacAddress(string networkStatsHtmlPage)
+        internal static String GetMacAddress(string networkStatsHtmlPage)
         {
             var tag = "Hardware Address:";
             int indexTagStart = networkStatsHtmlPage.IndexOf(tag);

@@ -1,0 +1,8 @@
+namespace Com.HP.App.Device.Communication
+{
+    public enum DeviceConnectionType
+    {
+        Network,
+        Usb
+    };
+}

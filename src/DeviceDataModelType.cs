@@ -1,0 +1,7 @@
+namespace Com.HP.App.Device
+{
+    public enum DeviceDataModelType
+    {
+        WsType
+    };
+}

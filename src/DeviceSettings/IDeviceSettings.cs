@@ -1,0 +1,6 @@
+namespace Com.HP.App.Device.DeviceSettings
+{
+    public interface IDeviceSettings
+    {
+    }
+}
