@@ -341,7 +341,7 @@ namespace Com.HP.App.Device
                 m_logger.LogInfo("requestUrl: " + requestUrl, LogMessageType.Debugging);
                 try
                 {
-                    XmlReader r = XmlReader.Create(requestUrl);
+                    XmlReader r = XmlReader.Create(new StringReader(new WebClient().DownloadString(requestUrl)));
                     XElement x = XElement.Load(r);
 
                     foreach (XElement e in x.Elements())

@@ -95,6 +95,12 @@ namespace Com.HP.App.Device.Tests
         }
 
         [Fact]
+        public void ePrintOptInUrl_IsTheHPWebServicesTabLink()
+        {
+            Assert.Equal("https://127.0.0.1/ews/eprint/optin", Device("127.0.0.1").ePrintOptInUrl);
+        }
+
+        [Fact]
         public void Requests_AreSentWithTheDevicePassword()
         {
             HPWSDevice device = Device("127.0.0.1");
