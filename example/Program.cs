@@ -47,6 +47,7 @@ namespace Example
                 + ", queue " + device.PrinterFriendlyName + ", driver " + device.PrinterDriverName + ", data model " + device.DataModelType);
 
             // the requests come first: when the first address answers nothing, the first of them finds the device again
+            // and stores its MAC address, so StoreMacAddress below answers false then
             Console.WriteLine("PUT /example/note: " + device.HttpPutRequest(new HttpRequest("/example/note", "kept by the device")).ResponseCode);
             Console.WriteLine("Address now: " + device.Address);
             HttpResponse got = device.HttpGetRequest(new HttpRequest("/example/note"));

@@ -176,7 +176,7 @@ namespace Com.HP.App.Device
             {
                 try
                 {
-                    WebClient webClient = new WebClient();
+                    using WebClient webClient = new WebClient();
                     String requestURL = null;
                     if (IsAddressIpv6())
                     {
@@ -188,7 +188,6 @@ namespace Com.HP.App.Device
                     }
                     m_logger.LogInfo("requestURL: " + requestURL, LogMessageType.Debugging);
                     string downloadString = webClient.DownloadString(requestURL);
-                    webClient.Dispose();
                     if (downloadString != null)
                     {
                         String macAddress = GetMacAddress(downloadString);
@@ -341,7 +340,8 @@ namespace Com.HP.App.Device
                 m_logger.LogInfo("requestUrl: " + requestUrl, LogMessageType.Debugging);
                 try
                 {
-                    XmlReader r = XmlReader.Create(new StringReader(new WebClient().DownloadString(requestUrl)));
+                    using WebClient webClient = new WebClient();
+                    using XmlReader r = XmlReader.Create(new StringReader(webClient.DownloadString(requestUrl)));
                     XElement x = XElement.Load(r);
 
                     foreach (XElement e in x.Elements())
@@ -716,7 +716,7 @@ namespace Com.HP.App.Device
                                 webCommunication.Address = address;
                                 try
                                 {
-                                    WebClient webClient = new WebClient();
+                                    using WebClient webClient = new WebClient();
                                     String requestURL = null;
                                     if (IsAddressIpv6())
                                     {
@@ -735,6 +735,7 @@ namespace Com.HP.App.Device
                                         if (macAddress != null)
                                         {
                                             m_logger.LogInfo("macAddress, " + macAddress + ", retrieved for address: " + address, LogMessageType.Debugging);
+                                            webCommunication.MacAddress = macAddress;
                                             retVal = true;
                                         }
                                         else
@@ -768,7 +769,7 @@ namespace Com.HP.App.Device
 
         private void GetProductConfigInfo()
         {
-            WebClient webClient = new WebClient();
+            using WebClient webClient = new WebClient();
             String requestURL = null;
             if (IsAddressIpv6())
             {
