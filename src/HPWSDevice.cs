@@ -310,8 +310,7 @@ namespace Com.HP.App.Device
         {
             get {
                 // we will presume this device supports FW update because it was discovered via EWS Device Service
-                bool isFwUpdate = true;
-                return isFwUpdate;
+                return true;
             }
         }
 
@@ -319,8 +318,7 @@ namespace Com.HP.App.Device
         {
             get
             {
-                 bool isEprint = true;
-                 return isEprint;
+                 return true;
             }
         }
 
@@ -351,8 +349,7 @@ namespace Com.HP.App.Device
                             var idAttr = (string)e.Attribute("id");
                             if (idAttr != null && idAttr.Equals("HPWebServices"))
                             {
-                                var tabLink = (string)e.Element("TabLink");
-                                return tabLink;
+                                return (string)e.Element("TabLink");
                             }
                         }
                     }
@@ -405,8 +402,7 @@ namespace Com.HP.App.Device
         /// <returns></returns>
         public bool TryDevicePassword(string passwd)
         {
-            bool bRet = false;
-            return bRet;
+            return false;
         }
 
         public string PrinterID
@@ -681,8 +677,7 @@ namespace Com.HP.App.Device
 
         private bool IsAddressIpv6()
         {
-            var addr = Address;
-            if (addr.Contains(":"))
+            if (Address.Contains(":"))
             {
                 return true;
             }
