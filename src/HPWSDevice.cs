@@ -777,7 +777,7 @@ namespace Com.HP.App.Device
             m_logger.LogInfo("requestURL: " + requestURL, LogMessageType.Debugging);
             string responseString = webClient.DownloadString(requestURL);
             const string serialNumberKeyword = "<strong id=\"SerialNumber\">";
-            const string serviceId = "<strong id=\"ServiceID\">";
+            const string serviceIdKeyword = "<strong id=\"ServiceID\">";
             const string modelNumberKeyword = "<strong id=\"ModelNumber\">";
             const string fwRevisionKeyword = "<strong id=\"FirmwareDatecode\">";
             const string productNameKeyword = "<strong id=\"ProductName\">";
@@ -837,10 +837,10 @@ namespace Com.HP.App.Device
                     }
                 }
 
-                int indexServiceIDTagStart = responseString.IndexOf(serviceId);
+                int indexServiceIDTagStart = responseString.IndexOf(serviceIdKeyword);
                 if (indexServiceIDTagStart != -1)
                 {
-                    string trimResponseString = responseString.Substring(indexServiceIDTagStart + serviceId.Length);
+                    string trimResponseString = responseString.Substring(indexServiceIDTagStart + serviceIdKeyword.Length);
                     int indexServiceIDTagEnd = trimResponseString.IndexOf(closingElement);
                     if (indexServiceIDTagEnd != -1)
                     {
